@@ -18,22 +18,22 @@ namespace TCBuildInterop.Tests {
 	public class HostObjectTests {
 		const string DiskTarget = "<Target Name=\"Own\"><Message Text=\"from disk\" /></Target>";
 
-		static TCBuildInterop WithHosts(params KeyValuePair<string, RecordingHost>[] hosts) {
+		static TCBuildInterop WithBcc32(RecordingHost host) {
 			var interop = new TCBuildInterop();
-			foreach (var host in hosts)
-				interop.AddHostObject(host.Key, host.Value);
+			interop.AddHostObject("bcc32", host);
 			return interop;
 		}
 
-		static KeyValuePair<string, RecordingHost> Host(string taskName, RecordingHost host) {
-			return new KeyValuePair<string, RecordingHost>(taskName, host);
-		}
-
+		/// <summary>
+		/// The later host registered under the same name in other case is the one asked.
+		/// </summary>
 		[Fact]
 		public void CppProjectTextComesFromTheHost() {
 			var path = BuildTests.WriteProject(".cbproj", DiskTarget);
 			var host = new RecordingHost { Text = BuildTests.ProjectXml("<Target Name=\"Own\"><Message Text=\"from host\" /></Target>") };
-			var calls = BuildTests.Build(WithHosts(Host("BCC32", host)), path, "Own", true);
+			var interop = WithBcc32(new RecordingHost());
+			interop.AddHostObject("BCC32", host);
+			var calls = BuildTests.Build(interop, path, "Own", true);
 
 			Assert.Contains("GetProjectContent|" + path, host.Calls);
 			Assert.Contains("Message|from host", calls);
@@ -43,7 +43,7 @@ namespace TCBuildInterop.Tests {
 		[Fact]
 		public void GroupProjectTextIsNotAskedFor() {
 			var host = new RecordingHost { Text = "not a project" };
-			var calls = BuildTests.Build(WithHosts(Host("bcc32", host)), BuildTests.WriteProject(".groupproj", DiskTarget), "Own", true);
+			var calls = BuildTests.Build(WithBcc32(host), BuildTests.WriteProject(".groupproj", DiskTarget), "Own", true);
 
 			Assert.Empty(host.Calls);
 			Assert.Contains("Message|from disk", calls);
@@ -53,9 +53,9 @@ namespace TCBuildInterop.Tests {
 		public void HostGetsProjectPathWhenItHasNoneAndTheLogger() {
 			var path = BuildTests.WriteProject(".proj", DiskTarget + "<Target Name=\"Compile\"><bcc32 /></Target>");
 			var empty = new RecordingHost();
-			BuildTests.Build(WithHosts(Host("bcc32", empty)), path, "Own", true);
+			BuildTests.Build(WithBcc32(empty), path, "Own", true);
 			var withPath = new RecordingHost { FullPath = "/elsewhere/Sample.proj" };
-			BuildTests.Build(WithHosts(Host("bcc32", withPath)), path, "Own", true);
+			BuildTests.Build(WithBcc32(withPath), path, "Own", true);
 
 			Assert.Contains("SetProjectFullPath|" + path, empty.Calls);
 			Assert.Contains("SetLogger|TCMessageCallbackLogger", empty.Calls);
@@ -67,7 +67,9 @@ namespace TCBuildInterop.Tests {
 		public void TCLinkTaskTakesTheIlink32Host() {
 			var path = BuildTests.WriteProject(".proj", DiskTarget + "<Target Name=\"Link\"><TCLink /></Target>");
 			var bcc32 = new RecordingHost();
-			BuildTests.Build(WithHosts(Host("bcc32", bcc32), Host("ilink32", new RecordingHost())), path, "Own", true);
+			var interop = WithBcc32(bcc32);
+			interop.AddHostObject("ilink32", new RecordingHost());
+			BuildTests.Build(interop, path, "Own", true);
 
 			Assert.Contains("SetLogger|TCMessageCallbackLogger", bcc32.Calls);
 		}
