@@ -42,10 +42,11 @@ namespace TCBuildInterop {
 		/// false.
 		/// </summary>
 		public bool Build(string projectFileName, string targets, string propertyOverride) {
+			Engine engine = null;
 			try {
 				var logger = new TCMessageCallbackLogger(MessageCallback);
 
-				var engine = new Engine();
+				engine = new Engine();
 				engine.RegisterLogger(logger);
 
 				var proj = new Project(engine);
@@ -162,6 +163,11 @@ namespace TCBuildInterop {
 			catch (Exception ex) {
 				LogError(ex);
 				return false;
+			}
+			finally {
+				// Shuts the loggers down and drops them, so no build keeps its logger and callback.
+				if (engine != null)
+					engine.UnregisterAllLoggers();
 			}
 		}
 
